@@ -454,6 +454,8 @@ public class AnimEnv : MonoBehaviour {
         if (Time.time >= nextTime)
         {
 			nextTime += interval;
+			StartCoroutine(getWeather());
+			StartCoroutine(getWind());
 		}
 
     }

@@ -366,6 +366,8 @@ public class ImageController : MonoBehaviour {
 
 				if (pastReply != string.Empty && pastReply != null && pastReply != "[]") {
 					Image tempImage = new Image (pastReply);
+					grassChange = ChangeGrass (tempImage);
+					StartCoroutine (grassChange);
 
 					pastReply= string.Empty;
 					grassChangeMode = false;
