@@ -47,7 +47,7 @@ public class StandInServers
         var http = new HttpServer(IPAddress.Loopback, 80, false);
         var https = new HttpServer(IPAddress.Loopback, 443, true);
         https.SslConfiguration.ServerCertificate = new X509Certificate2(Path.Combine(Root(), "stubs", "Servers", "cert.pfx"), "standin");
-        https.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
+        https.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12;
         http.OnGet += OnGet;
         https.OnGet += OnGet;
         https.AddWebSocketService<LiveCamera>("/cam/ws");

@@ -22,7 +22,7 @@ namespace UnityEngine
     public class GuiControl
     {
         public string kind, text;
-        public override string ToString() => kind + " " + text;
+        public override string ToString() => kind + " " + text.Replace("\n", " | ");
     }
 
     public static class GUI
