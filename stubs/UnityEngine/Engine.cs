@@ -25,7 +25,7 @@ namespace UnityEngine
         internal static List<GuiControl> drawing = new List<GuiControl>();
 
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
+        static readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>(), woken = new HashSet<MonoBehaviour>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static Stopwatch clock = Stopwatch.StartNew();
         static int frame;
@@ -40,10 +40,11 @@ namespace UnityEngine
             Time.time = now;
             frame++;
 
-            var fresh = Live().Where(started.Add).ToArray();
-            foreach (var b in fresh) Call(b, "Awake");
+            // A Start earlier in this pass may turn an object off: its Start waits until it is on again.
+            var fresh = Live().Where(b => !started.Contains(b)).ToArray();
+            foreach (var b in fresh.Where(woken.Add)) Call(b, "Awake");
             foreach (var b in fresh)
-                if (b.gameObject.activeInHierarchy && Call(b, "Start") is IEnumerator routine) b.StartCoroutine(routine);
+                if (b.gameObject.activeInHierarchy && started.Add(b) && Call(b, "Start") is IEnumerator routine) b.StartCoroutine(routine);
             foreach (var b in Live()) if (started.Contains(b)) Call(b, "Update");
             foreach (var c in coroutines.ToArray()) Resume(c);
             foreach (var agent in Object.FindObjectsOfType<NavMeshAgent>()) agent.Advance(Time.deltaTime);
@@ -71,7 +72,7 @@ namespace UnityEngine
         public static void Reset()
         {
             Quit();
-            objects.Clear(); coroutines.Clear(); started.Clear(); Audio.Clear(); Controls.Clear();
+            objects.Clear(); coroutines.Clear(); started.Clear(); woken.Clear(); Audio.Clear(); Controls.Clear();
             Keys.Clear(); Buttons.Clear(); Values.Clear(); Scroll = 0; Click = -1;
             RenderSettings.fog = false;
             clock = Stopwatch.StartNew();
