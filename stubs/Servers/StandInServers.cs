@@ -105,8 +105,8 @@ public class StandInServers
     // The graph renderer: black where a node in the target's {…} list has the metric in series.txt, white where none has.
     static byte[] Graph(string target, int width, int height)
     {
-        int open = target.IndexOf('{'), close = target.IndexOf('}');
-        var prefix = target.Substring(target.LastIndexOf('(', open) + 1, open - target.LastIndexOf('(', open) - 1);
+        int open = target.IndexOf('{'), close = target.IndexOf('}'), from = target.LastIndexOf('(', open) + 1;
+        var prefix = target.Substring(from, open - from);
         var metric = new string(target.Substring(close + 2).TakeWhile(c => c != ',' && c != ')').ToArray());
         var series = File.ReadAllLines(Path.Combine(data, "graphite", "series.txt")).Select(l => l.Trim());
         var shade = target.Substring(open + 1, close - open - 1).Split(',').Any(n => series.Contains(prefix + n + "." + metric)) ? (byte)0 : (byte)255;

@@ -59,6 +59,11 @@ namespace UnityEngine
                 Audio[b.gameObject] = data;
             }
 
+            ClearInput();
+        }
+
+        static void ClearInput()
+        {
             Keys.Clear(); Buttons.Clear(); Values.Clear(); Scroll = 0; Click = -1;
         }
 
@@ -73,7 +78,7 @@ namespace UnityEngine
         {
             Quit();
             objects.Clear(); coroutines.Clear(); started.Clear(); woken.Clear(); Audio.Clear(); Controls.Clear();
-            Keys.Clear(); Buttons.Clear(); Values.Clear(); Scroll = 0; Click = -1;
+            ClearInput();
             RenderSettings.fog = false;
             clock = Stopwatch.StartNew();
             frame = 0;
