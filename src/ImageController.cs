@@ -354,11 +354,11 @@ public class ImageController : MonoBehaviour {
 						tempGrassTime = tempGrassTime.AddDays (-1);
 					}
 
+					// Clearing the reply before the request stops the next frame from reading it
+					// again, and keeps a fast answer from being cleared.
+					pastReply = string.Empty;
 					pastW.Send (DTToUnix (tempGrassTime).ToString ());
 					grassChangeMode = true;
-
-					// Clearing the reply stops the next frame from reading it again.
-					pastReply = string.Empty;
 					pastMode = false;
 				}
 
