@@ -56,6 +56,10 @@ namespace UnityEngine
         // The stand-in servers' certificate is self-signed, so every certificate is taken.
         static readonly HttpClient client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true });
 
+        // Unity fetches on threads of its own; the pool starts with one thread a core and grows
+        // slowly, which on a small machine holds a frame that waits on a fetch for seconds.
+        static WWW() { System.Threading.ThreadPool.SetMinThreads(16, 16); }
+
         readonly string url;
         byte[] body;
         Texture2D decoded;
