@@ -93,10 +93,15 @@ namespace UnityEngine
             return c;
         }
 
-        // A coroutine resumes no earlier than the next frame, once what it waits for is over; one whose object is off ends.
+        internal static void StopCoroutine(IEnumerator routine)
+        {
+            foreach (var c in coroutines.Where(c => c.routine == routine)) c.done = true;
+        }
+
+        // A coroutine resumes no earlier than the next frame, once what it waits for is over; one that is stopped or whose object is off ends.
         static void Resume(Coroutine c)
         {
-            if (!c.owner.gameObject.activeInHierarchy) c.done = true;
+            if (c.done || !c.owner.gameObject.activeInHierarchy) c.done = true;
             else if (c.frame == frame || c.wait is WWW w && !w.isDone || c.wait is WaitForSeconds && Time.time < c.until
                      || c.wait is Coroutine other && !other.done) return;
             else Step(c);

@@ -87,6 +87,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
+        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(routine);
     }
 
     public class Transform : Component

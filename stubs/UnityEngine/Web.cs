@@ -60,7 +60,7 @@ namespace UnityEngine
         // slowly, which on a small machine holds a frame that waits on a fetch for seconds.
         static WWW() { System.Threading.ThreadPool.SetMinThreads(16, 16); }
 
-        readonly string url;
+        public string url { get; }
         byte[] body;
         Texture2D decoded;
         volatile bool done;
