@@ -112,10 +112,9 @@ public class AnimEnv : MonoBehaviour {
         ConnectWebSocket("ws://stream-server.example:8888");
 
         // ================= API CONNECT: CURRENT WEATHER IN PZ ================ //
-        JsonData weatherJSON = getJSON("weather", weatherUrl);
-        // getJSON has already blocked until the request finished, so yielding the returned object
-        // only waits a single frame.
-        yield return weatherJSON;
+        JsonData weatherJSON = null;
+        // Waits for the request across frames, so the scene keeps running while it is answered.
+        yield return StartCoroutine(getJSON("weather", weatherUrl, json => weatherJSON = json));
         string weather = weatherJSON["current_observation"]["weather"].ToString();
         // Only the three rain strings change intensity here; any other condition leaves
         // RainIntensity as it was in the scene.
@@ -252,8 +251,8 @@ public class AnimEnv : MonoBehaviour {
         // Seconds since the Unix epoch in UTC, worked out again on every GUI event.
         curUNIX = (int)(System.DateTime.UtcNow - systemTime).TotalSeconds;
 
-        // FORECAST CONTROL
-        if (forecast) {
+        // FORECAST CONTROL, once the forecast has been downloaded
+        if (forecast && fullForecast != null) {
             futureDaySlider = futureDayNumber;
 			GUI.Box(new Rect(Screen.width / 4, 64, Screen.width / 2, 25), "Weather Forecast");
 			futureDaySlider = Mathf.RoundToInt(GUI.HorizontalSlider(new Rect(Screen.width / 4, 94, Screen.width / 2, 30),  (float)futureDaySlider, 0, 9));
@@ -461,7 +460,8 @@ public class AnimEnv : MonoBehaviour {
     }
 
     void isMouse(bool state) {
-        if (cd.isFPS) {
+        // cd is found at the end of Start, which may still be waiting for its downloads.
+        if (cd != null && cd.isFPS) {
             FPS.enabled = !state;
         }
         Cursor.visible = state;
@@ -469,8 +469,8 @@ public class AnimEnv : MonoBehaviour {
     //=================== WEB API CONTROLLERS ========================== //
     // get Local Weather
     IEnumerator getWeather() {
-        JsonData weatherJSON = getJSON("weather", weatherUrl);
-        yield return weatherJSON;
+        JsonData weatherJSON = null;
+        yield return StartCoroutine(getJSON("weather", weatherUrl, json => weatherJSON = json));
         string weather = weatherJSON["current_observation"]["weather"].ToString();
         if (weather == "Rain" || weather == "Light Rain" || weather == "Heavy Rain") {
             if (weather == "Rain") {
@@ -487,8 +487,8 @@ public class AnimEnv : MonoBehaviour {
     }
     // get Local Wind
     IEnumerator getWind() {
-        JsonData wJSON = getJSON("acurite-DD7A", windSensorUrl);
-        yield return wJSON;
+        JsonData wJSON = null;
+        yield return StartCoroutine(getJSON("acurite-DD7A", windSensorUrl, json => wJSON = json));
         float wFF = float.Parse(wJSON["value"].ToString());
         Debug.Log(wFF);
         waveSpeed = wFF/100 + 0.2f;
@@ -503,16 +503,15 @@ public class AnimEnv : MonoBehaviour {
     }
 
     // create function from getting JSON from API
-    JsonData getJSON(string s, string url) {
+    IEnumerator getJSON(string s, string url, Action<JsonData> received) {
         Debug.Log(string.Format("<color=green>GET: </color> {0} data", s));
-        // Busy-waits on the main thread, so the frame freezes until the HTTP response arrives.
-        WWW www = new WWW(url);
-        while (!www.isDone) {
-            ;
+        // Yields until the HTTP response arrives, so the frames go on meanwhile.
+        using (WWW www = new WWW(url)) {
+            yield return www;
+            Debug.Log(string.Format("<color=green>RECEIVED: </color> {0} data", s));
+            JsonData json = JsonMapper.ToObject(www.text);
+            received(json);
         }
-        Debug.Log(string.Format("<color=green>RECEIVED: </color> {0} data", s));
-        JsonData json = JsonMapper.ToObject(www.text);
-        return json;
     }
     //=================== WebSockets =========================== //
     public WebSocket stream;

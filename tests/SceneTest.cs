@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -78,11 +79,11 @@ public abstract class SceneTest : IDisposable
         Frame();
     }
 
-    // AnimEnv's Start has run to its end: the forecast, the stream and the current conditions are in.
-    protected void Started()
+    // AnimEnv's Start has run to its end, where it finds the controls: the forecast, the stream and the current conditions are in.
+    protected static void Started()
     {
-        Until(() => Log.Contains("Connecting to websockets server"));
-        Frame();
+        var controls = typeof(AnimEnv).GetField("cd", BindingFlags.Instance | BindingFlags.NonPublic);
+        Until(() => controls.GetValue(Get<AnimEnv>("Camera")) != null);
     }
 
     protected static void Near(double expected, double actual, double within = 0.01) =>

@@ -1,5 +1,8 @@
 using System.Collections;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using DigitalRuby.RainMaker;
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
@@ -25,6 +28,21 @@ public class WeatherTests : SceneTest
         Key("k");
         // Today's forecast epoch, 2016-11-17 23:00 UTC, shown 9 hours earlier.
         Assert.Contains(Engine.Controls, c => c.text == "Date: 2016/11/17 02:00:00PM");
+    }
+
+    [Fact]
+    public void AWeatherServerThatDoesNotAnswerHoldsNoFrame()
+    {
+        var stalled = new TcpListener(IPAddress.Loopback, 0);
+        stalled.Start();
+        WetlandScene.Build(false);
+        typeof(AnimEnv).GetField("weatherUrl", BindingFlags.Instance | BindingFlags.NonPublic)
+            .SetValue(Get<AnimEnv>("Camera"), "http://127.0.0.1:" + ((IPEndPoint)stalled.LocalEndpoint).Port + "/");
+        var frames = Task.Run(() => { for (int i = 0; i < 10; i++) Frame(); });
+        var ran = frames.Wait(3000);
+        stalled.Stop();
+        frames.Wait();
+        Assert.True(ran);
     }
 
     [Fact]
