@@ -171,11 +171,11 @@ public class ImageController : MonoBehaviour {
 
 			}
 		}
-		// Averages the counted samples at quarter weight. If no pixel had blue under 0.3, realIt
-		// is 0 and the channels become NaN.
-		red /= (realIt * 4);
-		green /= (realIt * 4);
-		blue /= (realIt * 4);
+		// Averages the counted samples at quarter weight. If no pixel had blue under 0.3, the
+		// image adds nothing to the seasonal color.
+		red /= (Math.Max(realIt, 1) * 4);
+		green /= (Math.Max(realIt, 1) * 4);
+		blue /= (Math.Max(realIt, 1) * 4);
 
 		float diffFromMax = Math.Abs (flMonth - maxHeightMonth);
 		// Height peaks at 5 in June and drops 2/3 per month away: March gives 3, December 1.
@@ -249,8 +249,8 @@ public class ImageController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// websocket-sharp raises OnMessage on its own thread, so handlers only store the text and set
-	/// a flag; the Start loop reads them on Unity's thread.
+	/// websocket-sharp raises OnMessage on its own thread, so handlers only store the text, and the
+	/// live one sets newMessage; the Start loop reads them on Unity's thread.
 	/// </summary>
 	private void ConnectLiveSocket(string streamURL)
 	{
@@ -294,7 +294,6 @@ public class ImageController : MonoBehaviour {
 			if (e.Data.IndexOf("/cell3/") > 5)
 			{
 				pastReply = e.Data;
-				newMessage = true;
 				Debug.Log("Got message");
 			}
 		}catch (Exception exc)

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Xunit;
 
 public class CameraTests : SceneTest
@@ -27,5 +28,24 @@ public class CameraTests : SceneTest
         Click("Set Date");
         Until(() => Texture("CamScreen").url.EndsWith("/cell3/2016/6/15/1466006400.jpg"));
         Until(() => Grass.detailPrototypes[0].maxHeight == 5f);
+    }
+
+    [Fact]
+    public void AnArchiveReplyBeforeAnyLiveImageLeavesTheScreenWorking()
+    {
+        WetlandScene.Build(false);
+        // The live feed is out of reach, so only the archive answers.
+        typeof(ImageController).GetField("liveURL", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Get<ImageController>("CamScreen"), "ws://127.0.0.1:1");
+        Frame();
+        Key("t");
+        Type((8, "2016"), (9, "6"), (10, "15"));
+        Click("Set Date");
+        Until(() => Grass.detailPrototypes[0].maxHeight == 5f);
+        Click("Present Time");
+        Frame();
+        Key("t");
+        Type((8, "2016"), (9, "11"), (10, "16"));
+        Click("Set Date");
+        Until(() => Texture("CamScreen").url.EndsWith("/cell3/2016/11/16/1479312000.jpg"));
     }
 }
