@@ -98,15 +98,14 @@ public class IndividualGraph : MonoBehaviour {
                 var quad = GameObject.CreatePrimitive(PrimitiveType.Quad);
                 quad.name = entry.Key;
                 quad.transform.position = entry.Value;
-                // Moves the quad down from the node position and widens it, making it wider than
-                // tall to suit the 500x400 render.
-                quad.transform.Translate(0, -6.4f, 0);
+                // Moves the quad down from the node position, and up with the others if they are
+                // raised, and widens it, making it wider than tall to suit the 500x400 render.
+                quad.transform.Translate(0, up ? 15.8f - 6.4f : -6.4f, 0);
                 quad.transform.localScale += new Vector3(.5f, -.05f, 0f);
                 quad.GetComponent<Renderer>().material.mainTexture = www.texture;
 
                 graphList.Add(entry.Key, quad);
             }
-			up = false;
         }
 
 		
@@ -115,7 +114,8 @@ public class IndividualGraph : MonoBehaviour {
 
 	/// <summary>
 	/// Refetches the combined graph and each existing quad with the current URL pieces; it reuses
-	/// the node list from the first pass rather than probing again.
+	/// the node list from the first pass rather than probing again, as it stood when this began,
+	/// since the first pass may still be adding quads.
 	/// </summary>
 	private IEnumerator changeSensor() {
 
@@ -126,7 +126,7 @@ public class IndividualGraph : MonoBehaviour {
             renderer.material.mainTexture = www.texture;
         }
 
-		foreach (KeyValuePair<string, GameObject> entry in graphList) {
+		foreach (KeyValuePair<string, GameObject> entry in new List<KeyValuePair<string, GameObject>>(graphList)) {
 
             Debug.Log(startURL1 + realWidth + startURL2 + realHeight + startURL3 + entry.Key + endURL1 + sensorList[whichSensor] + endURL2 + endURL3);
             using (var www = new WWW (startURL1 + realWidth + startURL2 + realHeight + startURL3 + entry.Key + endURL1 + sensorList[whichSensor] + endURL2 + endURL3)) {
@@ -149,6 +149,8 @@ public class IndividualGraph : MonoBehaviour {
 				startURL3 = tempStartURL3;
 				endURL2 = tempEndURL2;
 				whichSensor = 0;
+				// Stops the refresh still under way, so its late images do not replace these.
+				if (changeGraphs != null) StopCoroutine (changeGraphs);
 				changeGraphs = changeSensor ();
 				StartCoroutine (changeGraphs);
 			}
@@ -157,6 +159,7 @@ public class IndividualGraph : MonoBehaviour {
 				startURL3 = humiStartURL3;
 				endURL2 = humiEndURL2;
 				whichSensor = 1;
+				if (changeGraphs != null) StopCoroutine (changeGraphs);
 				changeGraphs = changeSensor ();
 				StartCoroutine (changeGraphs);
 			}
@@ -165,6 +168,7 @@ public class IndividualGraph : MonoBehaviour {
 				startURL3 = illiStartURL3;
 				endURL2 = illiEndURL2;
 				whichSensor = 2;
+				if (changeGraphs != null) StopCoroutine (changeGraphs);
 				changeGraphs = changeSensor ();
 				StartCoroutine (changeGraphs);
 			}
@@ -173,6 +177,7 @@ public class IndividualGraph : MonoBehaviour {
 				startURL3 = presStartURL3;
 				endURL2 = presEndURL2;
 				whichSensor = 3;
+				if (changeGraphs != null) StopCoroutine (changeGraphs);
 				changeGraphs = changeSensor ();
 				StartCoroutine (changeGraphs);
 			}
@@ -198,6 +203,7 @@ public class IndividualGraph : MonoBehaviour {
 			if (!iStatus && timeDiff < 50) {
 				timeDiff++;
 				endURL3 = "-" + (endTime + timeDiff).ToString () + "days&until=-" + endTime.ToString () + "days";
+				if (changeGraphs != null) StopCoroutine (changeGraphs);
 				changeGraphs = changeSensor ();
 				StartCoroutine (changeGraphs);
 			}
@@ -224,6 +230,7 @@ public class IndividualGraph : MonoBehaviour {
 			if (!pStatus && timeDiff > 1) {
 				timeDiff--;
 				endURL3 = "-" + (endTime + timeDiff).ToString () + "days&until=-" + endTime.ToString () + "days";
+				if (changeGraphs != null) StopCoroutine (changeGraphs);
 				changeGraphs = changeSensor ();
 				StartCoroutine (changeGraphs);
 			}

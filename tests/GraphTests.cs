@@ -20,11 +20,12 @@ public class GraphTests : SceneTest
         Assert.False(board.activeSelf);
     }
 
+    static GameObject[] Quads() => Engine.objects.Where(o => o.name.StartsWith("0x") && o.GetComponent<Renderer>() != null).ToArray();
+
     [Fact]
     public void NodeGraphsStandOverNodesWithDataAndFollowKeys()
     {
         WetlandScene.Build(false);
-        GameObject[] Quads() => Engine.objects.Where(o => o.name.StartsWith("0x") && o.GetComponent<Renderer>() != null).ToArray();
         Until(() => Quads().Length == 2 && Quads().All(q => q.GetComponent<Renderer>().material.mainTexture != null));
         // 0x8257 has no data in the graph store, so it gets no quad and stays out of the combined graph.
         Assert.Equal(new[] { "0x8274", "0x826D" }, Quads().Select(q => q.name));
@@ -48,5 +49,22 @@ public class GraphTests : SceneTest
         Frame();
         Key("o");
         Near(height, quad.position.y);
+    }
+
+    [Fact]
+    public void AKeyWhileTheNodeGraphsAreBuiltRefreshesThemWithoutError()
+    {
+        WetlandScene.Build(false);
+        Until(() => Log.Contains("{0x8257}.sht_temperature"));
+        // Each frame now waits until every fetch is answered: the third probe, the combined graph, the first quad,
+        // then the second quad is added while the key's refresh fetches the first.
+        foreach (var key in new[] { null, null, "2", null, null, null })
+        {
+            System.Threading.Thread.Sleep(500);
+            if (key != null) Engine.Keys.Add(key);
+            Engine.Frame();
+        }
+        Until(() => Quads().Length == 2);
+        Assert.DoesNotContain("InvalidOperationException", Log);
     }
 }
