@@ -21,18 +21,19 @@ public class GraphController : MonoBehaviour
     string illiStartURL = "http://wetland-lab.example/graphite/render?width=500&height=400&lineMode=connected&connectedLimit=20&hideLegend=false&lineWidth=2&yMin=0.1&yMax=64000&target=sortByName(aliasByNode(movingAverage(sensors.renvodex.{0x8274,0x8257,0x826D,0x827E,0x82AE,0x829C,0x823E,0x82BC,0x8242,0x82C7,0x82AF,0x825D,0x8291,0x82A4}.light_als,8),2))&title=Visible%20Light&from=-5days&until=now";
 
 	/// <summary>
-	/// Always shows the temperature graph first, whatever whichSensor was set to.
+	/// Always shows the temperature graph first, whatever whichSensor was set to, and selects it.
 	/// </summary>
 	IEnumerator Start()
     {
         URL = tempStartURL;
+        whichSensor = 0;
         using (WWW www = new WWW(URL))
         {
             yield return www;
             Renderer renderer = GetComponent<Renderer>();
             // Renderer.material gives this renderer its own material instance, so other objects
-            // sharing the material keep their texture.
-            renderer.material.mainTexture = www.texture;
+            // sharing the material keep their texture. A graph that is no longer selected is dropped.
+            if (www.url == URL) renderer.material.mainTexture = www.texture;
         }
         yield return 0;
 
@@ -48,7 +49,7 @@ public class GraphController : MonoBehaviour
         {
             yield return www;
             Renderer renderer = GetComponent<Renderer>();
-            renderer.material.mainTexture = www.texture;
+            if (www.url == URL) renderer.material.mainTexture = www.texture;
         }
         yield return 0;
 
