@@ -36,6 +36,7 @@ public class GuiManager : MonoBehaviour {
     private Transform CameraTransform;
 
     private int compCursor;
+    private IEnumerator musicTimer;
 	private string[] compArr = {"Clarinet Loops - Sam Porter and Lee Hollis", "The Bog Blues - Lee Hollis", "Crystaline Stream - Robin Vale"};
     private string hotKeysText = string.Empty;
 
@@ -156,9 +157,12 @@ public class GuiManager : MonoBehaviour {
         }
 
         if (Input.GetKeyDown("m")) {
-			// Wraps to the first credit after the last; the credit box stays for 2 seconds.
+			// Wraps to the first credit after the last; the credit box stays for 2 seconds after
+			// the last press.
 			compCursor = (compCursor + 1) % compArr.Length;
-			StartCoroutine (hideMusicPlayer (2));
+			if (musicTimer != null) StopCoroutine (musicTimer);
+			musicTimer = hideMusicPlayer (2);
+			StartCoroutine (musicTimer);
 		}
 
         if (Input.GetKeyDown(KeyCode.I))
@@ -200,8 +204,9 @@ public class GuiManager : MonoBehaviour {
 			if(!sensMode){
 				hourSlider = true;
 				// The clock is not changed here; the next OnGUI applies the jump to 23 as a delta
-				// from lastTODtime.
+				// from lastTODtime, which is the clock now.
 				hourSliderValue = 23;
+				lastTODtime = time.GetTime();
                 controlLight(devices, true);
 				
 				camEffect.m_Enable = true;

@@ -13,7 +13,6 @@ public class GuiTests : SceneTest
         Assert.True(node.Find("Temp").GetComponent<Light>().enabled);
         Assert.True(node.Find("SensorParticle").GetComponent<ParticleSystem>().isPlaying);
         Assert.True(Get<CameraEffect>("Camera").m_Enable);
-        Frame();
         Assert.Equal(23f, SkyHour);
         Type((Engine.Controls.FindIndex(c => c.kind == "Slider"), "6"));
         Assert.Equal(6f, SkyHour);
