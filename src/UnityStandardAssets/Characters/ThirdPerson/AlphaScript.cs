@@ -83,8 +83,8 @@ namespace UnityStandardAssets.Characters.ThirdPerson
                 // Pauses last 2 to 9 whole seconds.
                 int pauseTime = Random.Range(2, 10);
                 StartCoroutine(Idle(pauseTime));
-                // Any waypoint may be chosen next, including the one just reached.
-                waypointInd = Random.Range(0, waypoints.Length);
+                // Any other waypoint may be chosen next, so the pause starts only once.
+                waypointInd = (waypointInd + Random.Range(1, waypoints.Length)) % waypoints.Length;
             } else {
                 character.Move (Vector3.zero, false, false);
             }
