@@ -57,7 +57,7 @@ namespace UnityEngine
         static readonly HttpClient client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true });
 
         // Unity fetches on threads of its own; the pool starts with one thread a core and grows
-        // slowly, which on a small machine holds a frame that waits on a fetch for seconds.
+        // slowly, which on a small machine holds fetches back for seconds.
         static WWW() { System.Threading.ThreadPool.SetMinThreads(16, 16); }
 
         public string url { get; }
