@@ -2,7 +2,7 @@ using System.Collections;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Threading.Tasks;
+using System.Threading;
 using DigitalRuby.RainMaker;
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
@@ -38,10 +38,11 @@ public class WeatherTests : SceneTest
         WetlandScene.Build(false);
         typeof(AnimEnv).GetField("weatherUrl", BindingFlags.Instance | BindingFlags.NonPublic)
             .SetValue(Get<AnimEnv>("Camera"), "http://127.0.0.1:" + ((IPEndPoint)stalled.LocalEndpoint).Port + "/");
-        var frames = Task.Run(() => { for (int i = 0; i < 10; i++) Frame(); });
-        var ran = frames.Wait(3000);
+        var frames = new Thread(() => { for (int i = 0; i < 10; i++) Frame(); });
+        frames.Start();
+        var ran = frames.Join(3000);
         stalled.Stop();
-        frames.Wait();
+        frames.Join();
         Assert.True(ran);
     }
 
