@@ -72,7 +72,7 @@ public class ChannelManager
         }
     }
     /// <summary>
-    /// Disables and resets all the sources
+    /// Disables and resets all the sources, and stops listening for Pd's replies
     /// </summary>
     public void StopAllSources()
     {
@@ -81,6 +81,7 @@ public class ChannelManager
             s.StopPlaying();
             s.Seek(0);
         }
+        LibPDBinding.LibPD.List -= receiveList;
     }
 
     /// <summary>
