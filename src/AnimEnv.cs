@@ -31,7 +31,7 @@ public class AnimEnv : MonoBehaviour {
     private float redIntensity;
 
     // ================ SENSORS & DEVICES ================== //
-    int tidUNIX = 1447718400;
+    int firstDayUNIX = 1447718400;
     int curUNIX;
     public int selUNIX;
     string yearString = string.Empty;
@@ -133,7 +133,7 @@ public class AnimEnv : MonoBehaviour {
         //========================= FPS CONTROLS ================================ //
         player = GameObject.Find("Player");
         camera = GameObject.Find("Camera");
-        // FPS is only assigned when cd.isFPS is true, and isMouse checks the same flag before it
+        // FPS is only assigned when cd.isFPS is true, and UseMouse checks the same flag before it
         // touches FPS.
         cd = GameObject.Find("ScriptSlab").GetComponent<ControlDetector>();
         if (cd.isFPS) {
@@ -158,8 +158,8 @@ public class AnimEnv : MonoBehaviour {
         JsonData curForecast = fullForecast["forecast"]["simpleforecast"]["forecastday"][daysInFuture];
         // Uses the mean of high and low, e.g. a 14 °C high and a 6 °C low give 10 °C.
         float tempCel = (float.Parse(curForecast["high"]["celsius"].ToString()) + float.Parse(curForecast["low"]["celsius"].ToString())) / 2;
-        float snowCell = float.Parse(curForecast["snow_allday"]["cm"].ToString());
-        float rainCel = float.Parse(curForecast["qpf_allday"]["mm"].ToString());
+        float snowCm = float.Parse(curForecast["snow_allday"]["cm"].ToString());
+        float rainMm = float.Parse(curForecast["qpf_allday"]["mm"].ToString());
         float windSpeed = float.Parse(curForecast["avewind"]["kph"].ToString());
         float windDeg = float.Parse(curForecast["avewind"]["degrees"].ToString());
         // These objects are looked up again here, while terrain and mainCamera still come from the
@@ -203,23 +203,23 @@ public class AnimEnv : MonoBehaviour {
         terrain.GetComponent<Terrain>().terrainData.wavingGrassAmount = (windSpeed + 50)/290;
         terrain.GetComponent<Terrain>().terrainData.wavingGrassStrength = (windSpeed - 2.2f)/30;
         // RAIN INTENSITY
-        if (rainCel > 6.0f) {
+        if (rainMm > 6.0f) {
             rainMaker.RainIntensity = 1.0f;
         }
-        else if (rainCel > 3.0f) {
+        else if (rainMm > 3.0f) {
             rainMaker.RainIntensity = 0.66f;
         }
-        else if (rainCel > 0.0f) {
+        else if (rainMm > 0.0f) {
             rainMaker.RainIntensity = 0.33f;
         }
         else {
             rainMaker.RainIntensity = 0f;
         }
         // SNOW TERRAIN
-        if (snowCell != 0) {
+        if (snowCm != 0) {
                 // The snow layer rises 4 units for each cm of snow; with no snow it is parked at y
                 // = -6.
-                SnowTerrain.transform.position = new Vector3 (0f, 4f * snowCell, 0f);
+                SnowTerrain.transform.position = new Vector3 (0f, 4f * snowCm, 0f);
         } else {
                 SnowTerrain.transform.position = new Vector3 (0f, -6f, 0f);
         }
@@ -247,15 +247,15 @@ public class AnimEnv : MonoBehaviour {
     void OnGUI()
     {
         // CURRENT UNIX TIME
-        System.DateTime systemTime = new System.DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        System.DateTime epoch = new System.DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         // Seconds since the Unix epoch in UTC, worked out again on every GUI event.
-        curUNIX = (int)(System.DateTime.UtcNow - systemTime).TotalSeconds;
+        curUNIX = (int)(System.DateTime.UtcNow - epoch).TotalSeconds;
 
         // FORECAST CONTROL, once the forecast has been downloaded
         if (forecast && fullForecast != null) {
             futureDaySlider = futureDayNumber;
 			GUI.Box(new Rect(Screen.width / 4, 64, Screen.width / 2, 25), "Weather Forecast");
-			futureDaySlider = Mathf.RoundToInt(GUI.HorizontalSlider(new Rect(Screen.width / 4, 94, Screen.width / 2, 30),  (float)futureDaySlider, 0, 9));
+			futureDaySlider = Mathf.RoundToInt(GUI.HorizontalSlider(new Rect(Screen.width / 4, 94, Screen.width / 2, 30),  futureDaySlider, 0, 9));
 			if (futureDaySlider != futureDayNumber) {
 				futureDayNumber = futureDaySlider;
 				futureDayString = futureDayNumber.ToString();
@@ -288,8 +288,8 @@ public class AnimEnv : MonoBehaviour {
                 dayNum = Int32.Parse(dayString);
 
                 tempDate = new System.DateTime(yearNum, monthNum, dayNum);
-                // The whole-day offset from tidUNIX, the origin the day slider counts from.
-                dayNumber = (tempDate - systemTime.AddSeconds(tidUNIX)).Days;
+                // The whole-day offset from firstDayUNIX, the origin the day slider counts from.
+                dayNumber = (tempDate - epoch.AddSeconds(firstDayUNIX)).Days;
 
                 hourString = selDateTime.ToString("HH");
                 minString = selDateTime.ToString("mm");
@@ -297,7 +297,7 @@ public class AnimEnv : MonoBehaviour {
                 minNum = Int32.Parse(minString);
                 minNumber = hourNum*60 + minNum;
 
-                isMouse(forecast);
+                UseMouse(forecast);
                 goToPresent = true;
             }
             // CURRENT DATE IN PZ
@@ -311,9 +311,9 @@ public class AnimEnv : MonoBehaviour {
         }
 
         if (weatherControl) {
-            // The day slider runs from tidUNIX up to today, e.g. 30 days after tidUNIX gives a
-            // maxDay of 30.
-            int maxDay = (curUNIX - tidUNIX) / (24*60*60);
+            // The day slider runs from firstDayUNIX up to today, e.g. 30 days after firstDayUNIX
+            // gives a maxDay of 30.
+            int maxDay = (curUNIX - firstDayUNIX) / (24*60*60);
             dateTime = new DateTime (1970, 1, 1, 0, 0, 0, 0);
             dateTime = dateTime.AddSeconds(curUNIX);
             GUI.Box(new Rect(Screen.width / 4, 64, Screen.width / 2, 24), "Date");
@@ -329,12 +329,12 @@ public class AnimEnv : MonoBehaviour {
             // The slider is seeded from dayNumber every event, so typing in the text fields does
             // not move it until Set Date is pressed.
             daySlider = dayNumber;
-            daySlider = Mathf.RoundToInt (GUI.HorizontalSlider(new Rect(Screen.width / 4, 116, Screen.width / 2, 30),  (float)daySlider, 0, maxDay));
+            daySlider = Mathf.RoundToInt (GUI.HorizontalSlider(new Rect(Screen.width / 4, 116, Screen.width / 2, 30),  daySlider, 0, maxDay));
             if (daySlider != dayNumber) {
                 dayNumber = daySlider;
-                tempDate = systemTime;
+                tempDate = epoch;
                 tempDate = tempDate.AddDays(daySlider);
-                tempDate = tempDate.AddSeconds(tidUNIX);
+                tempDate = tempDate.AddSeconds(firstDayUNIX);
                 yearString = tempDate.ToString("yyyy");
                 monthString = tempDate.ToString("MM");
                 dayString = tempDate.ToString("dd");
@@ -347,7 +347,7 @@ public class AnimEnv : MonoBehaviour {
             minSlider = minNumber;
             // 1380 minutes is 23:00, so the slider cannot reach later minutes; the Hour and Minute
             // fields can.
-            minSlider = Mathf.RoundToInt (GUI.HorizontalSlider(new Rect(Screen.width / 4, 184, Screen.width / 2, 30),  (float)minSlider, 0, 1380));
+            minSlider = Mathf.RoundToInt (GUI.HorizontalSlider(new Rect(Screen.width / 4, 184, Screen.width / 2, 30),  minSlider, 0, 1380));
             if (minSlider != minNumber) {
                 minNumber = minSlider;
                 tempHours = minNumber / 60;
@@ -372,11 +372,11 @@ public class AnimEnv : MonoBehaviour {
 
                 // new DateTime throws on a month or day that is out of range, e.g. month 13.
                 tempDate = new System.DateTime(yearNum, monthNum, dayNum);
-                dayNumber = (tempDate - systemTime.AddSeconds(tidUNIX)).Days;
+                dayNumber = (tempDate - epoch.AddSeconds(firstDayUNIX)).Days;
                 justChangedDate = true;
-                // The selected instant is tidUNIX plus whole days plus minutes. Changing selUNIX
-                // makes Update send it to the socket.
-                selUNIX = dayNumber * 24*60*60 + tidUNIX + minNumber*60;
+                // The selected instant is firstDayUNIX plus whole days plus minutes. Changing
+                // selUNIX makes Update send it to the socket.
+                selUNIX = dayNumber * 24*60*60 + firstDayUNIX + minNumber*60;
                 selDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
                 selDateTime = selDateTime.AddSeconds(selUNIX);
             }
@@ -388,12 +388,12 @@ public class AnimEnv : MonoBehaviour {
 
                 minNumber = hourNum*60 + minNum;
                 justChangedDate = true;
-                selUNIX = dayNumber * 24*60*60 + tidUNIX + minNumber*60;
+                selUNIX = dayNumber * 24*60*60 + firstDayUNIX + minNumber*60;
                 selDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
                 selDateTime = selDateTime.AddSeconds(selUNIX);
             }
 
-			GUI.Box(new Rect(Screen.width / 4, 20, Screen.width / 2, 40), string.Empty + selDateTime.ToString() + "\n" + weatherCondUI.ToString() + ", " + currentTemp.ToString() + " °C.");
+			GUI.Box(new Rect(Screen.width / 4, 20, Screen.width / 2, 40), selDateTime.ToString() + "\n" + weatherCondUI + ", " + currentTemp.ToString() + " °C.");
 
             if (exitButton) {
                 weatherControl = !weatherControl;
@@ -411,7 +411,7 @@ public class AnimEnv : MonoBehaviour {
                 dayNum = Int32.Parse(dayString);
 
                 tempDate = new System.DateTime(yearNum, monthNum, dayNum);
-                dayNumber = (tempDate - systemTime.AddSeconds(tidUNIX)).Days;
+                dayNumber = (tempDate - epoch.AddSeconds(firstDayUNIX)).Days;
 
                 hourString = selDateTime.ToString("HH");
                 minString = selDateTime.ToString("mm");
@@ -419,7 +419,7 @@ public class AnimEnv : MonoBehaviour {
                 minNum = Int32.Parse(minString);
                 minNumber = hourNum*60 + minNum;
                 justChangedDate = true;
-                isMouse(weatherControl);
+                UseMouse(weatherControl);
                 goToPresent = true;
                 imagePresent = true;
             }
@@ -432,11 +432,11 @@ public class AnimEnv : MonoBehaviour {
         // open.
         if (Input.GetKeyUp ("t") && !forecast) {
             weatherControl = !weatherControl;
-            isMouse(weatherControl);
+            UseMouse(weatherControl);
         }
         if (Input.GetKeyUp ("k") && !weatherControl) {
             forecast = !forecast;
-            isMouse(forecast);
+            UseMouse(forecast);
         }
         // Sends only when selUNIX changes, so the socket gets one request per selection and not
         // one per frame.
@@ -459,7 +459,7 @@ public class AnimEnv : MonoBehaviour {
 
     }
 
-    void isMouse(bool state) {
+    void UseMouse(bool state) {
         // cd is found at the end of Start, which may still be waiting for its downloads.
         if (cd != null && cd.isFPS) {
             FPS.enabled = !state;
@@ -487,14 +487,14 @@ public class AnimEnv : MonoBehaviour {
     }
     // get Local Wind
     IEnumerator getWind() {
-        JsonData wJSON = null;
-        yield return StartCoroutine(getJSON("acurite-DD7A", windSensorUrl, json => wJSON = json));
-        float wFF = float.Parse(wJSON["value"].ToString());
-        Debug.Log(wFF);
-        waveSpeed = wFF/100 + 0.2f;
+        JsonData windJSON = null;
+        yield return StartCoroutine(getJSON("acurite-DD7A", windSensorUrl, json => windJSON = json));
+        float windValue = float.Parse(windJSON["value"].ToString());
+        Debug.Log(windValue);
+        waveSpeed = windValue/100 + waveSpeedValue;
         // Only zero if the reading is exactly -20.
         if (waveSpeed == 0f) {
-            waveSpeed = 0.2f;
+            waveSpeed = waveSpeedValue;
         }
         GameObject terrain = GameObject.Find("Terrain");
         terrain.GetComponent<Terrain>().terrainData.wavingGrassSpeed = waveSize;
@@ -564,9 +564,9 @@ public class AnimEnv : MonoBehaviour {
 
         // The sky hour follows the selected time, not the time in the message, e.g. 14:30 gives
         // 14.5.
-        float ss = (float)selDateTime.TimeOfDay.TotalHours;
-        sky.Cycle.Hour = ss;
-        Debug.Log(ss);
+        float hour = (float)selDateTime.TimeOfDay.TotalHours;
+        sky.Cycle.Hour = hour;
+        Debug.Log(hour);
         try {
             // Turns scene fog off for historical data; visibility is applied through globalFog.
             RenderSettings.fog = false;
@@ -574,16 +574,16 @@ public class AnimEnv : MonoBehaviour {
             BaseRainScript rainMaker = rainPrefab.GetComponent<BaseRainScript>();
             // Parse errors are not caught below, so a malformed number escapes the try.
             string cond = (string)js[0]["weather"]["conds"];
-            float temp_f = float.Parse(js[0]["weather"]["temp"].ToString());
+            float tempCel = float.Parse(js[0]["weather"]["temp"].ToString());
             float vis = float.Parse(js[0]["weather"]["visi"].ToString());
             float windSpeed = float.Parse(js[0]["weather"]["winspeed"].ToString());
             float windDeg = float.Parse(js[0]["weather"]["windir"].ToString());
             float snow = float.Parse(js[0]["weather"]["snow"].ToString());
             weatherCondUI = cond;
-            currentTemp = temp_f;
+            currentTemp = tempCel;
 
             if (debugMode) {
-                Debug.Log("t: " + selUNIX + "\ntm: " + temp_f + "\nv: " + vis
+                Debug.Log("t: " + selUNIX + "\ntm: " + tempCel + "\nv: " + vis
                     + "\nw: " + windSpeed + "\nc: " + cond);
             }
 
@@ -611,16 +611,16 @@ public class AnimEnv : MonoBehaviour {
             globalFog.heightDensity = (11.8f - vis)/9;
 
 			// TEMPERATURE COLOR
-			if (temp_f <= 10) {
-				float blueTemp = (10 - temp_f) / 67f;
+			if (tempCel <= 10) {
+				float blueTemp = (10 - tempCel) / 67f;
 				// Blue channel
 				mainColorCurve.blueChannel.MoveKey(0, new Keyframe(0, blueTemp));
 				// Red channel
 				mainColorCurve.redChannel.MoveKey(0, new Keyframe(0, 0));
 				mainColorCurve.UpdateParameters();
 			}
-			else if (temp_f > 10) {
-				float redTemp = (temp_f - 10) / 87f;
+			else if (tempCel > 10) {
+				float redTemp = (tempCel - 10) / 87f;
 				// Blue channel
 				mainColorCurve.blueChannel.MoveKey(0, new Keyframe(0, 0f));
 				// Red channel
