@@ -6,16 +6,16 @@ using WebSocketSharp;
 
 public class ImageController : MonoBehaviour {
 
-	private static DateTime start = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+	private static DateTime epoch = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 	private string liveURL = "wss://wetland-lab.example/cam/ws";
 	private string pastURL = "ws://archive-lab.example:8888";
 	private static string startURL = "http://wetland-lab.example/cam/images/cell3/";
 
-	private WebSocket liveW;
+	private WebSocket liveSocket;
 	private bool newMessage = false;
 	private string liveReply;
 
-	private WebSocket pastW;
+	private WebSocket pastSocket;
 	private string pastReply;
 
 	private Image currentImage;
@@ -41,13 +41,11 @@ public class ImageController : MonoBehaviour {
 	public static long DTToUnix(DateTime time){
 		// Whole seconds only; 90.7 s after the epoch gives 90. The Kind is not checked, so the
 		// value is treated as UTC.
-		long retval = ((time - start).Ticks / TimeSpan.TicksPerSecond);
-		return retval;
+		return (time - epoch).Ticks / TimeSpan.TicksPerSecond;
 	}
 
 	public static System.DateTime UnixToDT( long time){
-		DateTime retval = start.AddSeconds (time);
-		return retval;
+		return epoch.AddSeconds (time);
 	}
 
 	//Image Class
@@ -86,8 +84,7 @@ public class ImageController : MonoBehaviour {
 
 		public Image(string socketResponse){
 			int urlStart = socketResponse.IndexOf ("wetland-lab.example");
-			int overindex = socketResponse.IndexOf ("jpg");
-			int urlEnd = overindex + 3;
+			int urlEnd = socketResponse.IndexOf ("jpg") + 3;
 			url = "http://";
 			url += socketResponse.Substring (urlStart, urlEnd - urlStart);
 
@@ -143,9 +140,7 @@ public class ImageController : MonoBehaviour {
 		float green = 0.0f;
 		float blue = 0.0f;
 
-		string monthString = curImage.GetDateTime().ToString("MM");
-		int month = int.Parse(monthString);
-		float flMonth = (float)month;
+		int month = curImage.GetDateTime().Month;
 
 
 		using (WWW www = new WWW (curImage.GetURL())) {
@@ -177,7 +172,7 @@ public class ImageController : MonoBehaviour {
 		green /= (Math.Max(realIt, 1) * 4);
 		blue /= (Math.Max(realIt, 1) * 4);
 
-		float diffFromMax = Math.Abs (flMonth - maxHeightMonth);
+		float diffFromMax = Math.Abs (month - maxHeightMonth);
 		// Height peaks at 5 in June and drops 2/3 per month away: March gives 3, December 1.
 		float grassHeight = maxHeight - ((diffFromMax)*((maxHeight - minHeight)/6));
 		DetailPrototype[] detCopy = GameTerrain.terrainData.detailPrototypes;
@@ -254,20 +249,20 @@ public class ImageController : MonoBehaviour {
 	/// </summary>
 	private void ConnectLiveSocket(string streamURL)
 	{
-		liveW = new WebSocket(streamURL);
+		liveSocket = new WebSocket(streamURL);
 
-		liveW.OnMessage += LiveSocketMessage;
+		liveSocket.OnMessage += LiveSocketMessage;
 
-		liveW.Connect();
+		liveSocket.Connect();
 	}
 
 	private void ConnectPastSocket(string streamURL)
 	{
-		pastW = new WebSocket(streamURL);
+		pastSocket = new WebSocket(streamURL);
 
-		pastW.OnMessage += PastSocketMessage;
+		pastSocket.OnMessage += PastSocketMessage;
 
-		pastW.Connect();
+		pastSocket.Connect();
 	}
 
 	private void LiveSocketMessage(object sender, WebSocketSharp.MessageEventArgs e)
@@ -316,7 +311,6 @@ public class ImageController : MonoBehaviour {
 		//Set initial controlls
 		bool pastMode = false;
 		bool notPresent = true;
-		bool rStatus = false;
 
 		// Runs once per frame; an awaited archive image comes first, then the grass reply, then a
 		// new live image.
@@ -326,7 +320,7 @@ public class ImageController : MonoBehaviour {
 				if (mainCamera.gameObject.GetComponent<AnimEnv> ().justChangedDate) {
 					// Clearing justChangedDate sends each date change once; notPresent makes the
 					// next live image request grass again.
-					pastW.Send (mainCamera.gameObject.GetComponent<AnimEnv> ().selUNIX.ToString ());
+					pastSocket.Send (mainCamera.gameObject.GetComponent<AnimEnv> ().selUNIX.ToString ());
 					mainCamera.gameObject.GetComponent<AnimEnv> ().justChangedDate = false;
 					pastMode = true;
 					notPresent = true;
@@ -356,7 +350,7 @@ public class ImageController : MonoBehaviour {
 					// Clearing the reply before the request stops the next frame from reading it
 					// again, and keeps a fast answer from being cleared.
 					pastReply = string.Empty;
-					pastW.Send (DTToUnix (tempGrassTime).ToString ());
+					pastSocket.Send (DTToUnix (tempGrassTime).ToString ());
 					grassChangeMode = true;
 					pastMode = false;
 				}
@@ -390,7 +384,7 @@ public class ImageController : MonoBehaviour {
 							if (tempTime.Hour < 16) {
 								tempGrassTime = tempGrassTime.AddDays (-1);
 							}
-							pastW.Send (DTToUnix (tempGrassTime).ToString ());
+							pastSocket.Send (DTToUnix (tempGrassTime).ToString ());
 							grassChangeMode = true;
 						}
 					}
@@ -405,8 +399,8 @@ public class ImageController : MonoBehaviour {
 	}
 
 	void OnApplicationQuit(){
-		liveW.Close ();
-		pastW.Close ();
+		liveSocket.Close ();
+		pastSocket.Close ();
 	}
 
 }
