@@ -40,7 +40,7 @@ public class GuiManager : MonoBehaviour {
 	private string[] compArr = {"Clarinet Loops - Sam Porter and Lee Hollis", "The Bog Blues - Lee Hollis", "Crystaline Stream - Robin Vale"};
     private string hotKeysText = string.Empty;
 
-    private bool iStatus = false;
+    private bool graphsShown = false;
     private GameObject Graphs;
 
     void OnGUI () {
@@ -79,14 +79,14 @@ public class GuiManager : MonoBehaviour {
                 tempLight.enabled = state;
 
                 GameObject SensorParticle = node.transform.Find("SensorParticle").gameObject;
-                var tEffect = SensorParticle.GetComponent<ParticleSystem>();
+                var particles = SensorParticle.GetComponent<ParticleSystem>();
                 if (state)
                 {
-                    tEffect.Play();
+                    particles.Play();
                 }
                 else
                 {
-                    tEffect.Stop();
+                    particles.Stop();
                 }
                 
 			}
@@ -98,9 +98,9 @@ public class GuiManager : MonoBehaviour {
         Graphs = GameObject.Find("Graphs");
         // GameObject.Find does not return inactive objects, so the reference is cached before
         // hiding.
-        Graphs.SetActive(iStatus);
+        Graphs.SetActive(graphsShown);
 
-        time = FindObjectOfType(typeof(TimeCoordinator)) as TimeCoordinator;
+        time = FindObjectOfType<TimeCoordinator>();
 		
 		camera = GameObject.Find("Camera");
 
@@ -167,8 +167,8 @@ public class GuiManager : MonoBehaviour {
 
         if (Input.GetKeyDown(KeyCode.I))
         {
-            Graphs.SetActive(!iStatus);
-            iStatus = !iStatus;
+            Graphs.SetActive(!graphsShown);
+            graphsShown = !graphsShown;
         }
 
         if (Input.GetKeyDown(KeyCode.Escape)){
