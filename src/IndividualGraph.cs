@@ -9,9 +9,9 @@ using System.Collections.Generic;
 public class IndividualGraph : MonoBehaviour {
 
     private string startURL1 = "https://sensor-graphs.example/graphite/render?width=";
-    private static string tWidth = "4";
+    private static string probeWidth = "4";
     private string startURL2 = "&height=";
-    private static string tHeight = "4";
+    private static string probeHeight = "4";
     private string tempStartURL3 = "&lineMode=connected&connectedLimit=20&hideLegend=false&lineWidth=2&yMin=-20&yMax=65&target=sortByName(aliasByNode(movingAverage(sensors.renvodex.{";
     private string humiStartURL3 = "&lineMode=connected&connectedLimit=20&hideLegend=false&lineWidth=2&yMin=0&yMax=120&target=sortByName(aliasByNode(movingAverage(offset(sensors.renvodex.{";
     private string illiStartURL3 = "&lineMode=connected&connectedLimit=20&hideLegend=false&lineWidth=2&yMin=0.1&yMax=64000&logBase=2&target=sortByName(aliasByNode(movingAverage(sensors.renvodex.{";
@@ -63,8 +63,8 @@ public class IndividualGraph : MonoBehaviour {
     private IEnumerator createSensorGraphs() {
 		foreach (KeyValuePair<string, Vector3> entry in chainSync.nodePositions) {
 
-			Debug.Log(startURL1 + tWidth + startURL2 + tHeight + startURL3 + entry.Key + endURL1 + sensorList[whichSensor] + endURL2 + endURL3);
-			using (var www = new WWW (startURL1 + tWidth + startURL2 + tHeight + startURL3 + entry.Key + endURL1 + sensorList[whichSensor] + endURL2 + endURL3)) {
+			Debug.Log(startURL1 + probeWidth + startURL2 + probeHeight + startURL3 + entry.Key + endURL1 + sensorList[whichSensor] + endURL2 + endURL3);
+			using (var www = new WWW (startURL1 + probeWidth + startURL2 + probeHeight + startURL3 + entry.Key + endURL1 + sensorList[whichSensor] + endURL2 + endURL3)) {
                 yield return www;
 
                 // A tiny 4x4 probe render is fetched first; a dark pixel at (2,4) is taken to mean
