@@ -44,8 +44,7 @@ public class ChannelManager
         }
 
         oldPos = curPos; 
-        int sourceNum;
-        for (sourceNum = 0; sourceNum < Sources.Length; sourceNum++)
+        for (int sourceNum = 0; sourceNum < Sources.Length; sourceNum++)
         {
             LibPdSource s = Sources[sourceNum];
             Vector3 sPos = s.gameObject.transform.position;
